@@ -616,7 +616,7 @@ namespace SOLRINIX.Base
         {
             int sum = 0;
 
-            for (int i = start; i < (length); i++)
+            for (int i = start; i < (start + length); i++)
             {
 
                 sum += buffer[i];
