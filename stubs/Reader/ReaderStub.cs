@@ -187,7 +187,7 @@ namespace Reader
 
         #region P30
 
-        // 7C addrL addrH CID1 CID2 LEN DATA CS
+        // 7C addrL addrH CID1 CID2 LEN DATA CS, d = DATA
         private byte[] AnswerP30(byte[] f)
         {
             if (f.Length < 7 || f[0] != 0x7C || Sum(f, f.Length - 1) != f[f.Length - 1] || !ForMe(f))
@@ -204,7 +204,7 @@ namespace Reader
                 case 0x8231:
                     data = new byte[0];
                     byte[] reply = P30Reply(f[3], data);
-                    Address = d[1] | d[2] << 8;
+                    Address = d[0] | d[1] << 8;
                     return reply;
                 case 0x8132:
                 case 0xB822:
@@ -216,7 +216,7 @@ namespace Reader
                 case 0xB821:
                 case 0xB921:
                 case 0xBA21:
-                    _blocks[f[3]] = d.Skip(1).Take(d[0]).ToArray();
+                    _blocks[f[3]] = d.Take(f[5]).ToArray();
                     data = new byte[0];
                     break;
                 case 0x1032:
@@ -225,33 +225,33 @@ namespace Reader
                 case 0x1132:
                     return _gen2.Count > 0 ? MultReport() : P30Reply(f[3], null);
                 case 0x1232:
-                    data = ReadGen2(_gen2.FirstOrDefault(), d, 1);
+                    data = ReadGen2(_gen2.FirstOrDefault(), d, 0);
                     break;
                 case 0x1231:
-                    data = WriteGen2(_gen2.FirstOrDefault(), d, 1);
+                    data = WriteGen2(_gen2.FirstOrDefault(), d, 0);
                     break;
                 case 0x2232:
                 case 0x2231:
-                    // LEN appointLen appoint... mem start wordLen [data]
-                    byte[] appoint = d.Skip(2).Take(d[1]).ToArray();
+                    // appointLen appoint... mem start wordLen [data]
+                    byte[] appoint = d.Skip(1).Take(d[0]).ToArray();
                     List<byte>[] tag = _gen2.FirstOrDefault(t => t[1].Take(appoint.Length).SequenceEqual(appoint));
-                    data = f[4] == 0x32 ? ReadGen2(tag, d, 2 + d[1]) : WriteGen2(tag, d, 2 + d[1]);
+                    data = f[4] == 0x32 ? ReadGen2(tag, d, 1 + d[0]) : WriteGen2(tag, d, 1 + d[0]);
                     break;
                 case 0x0132:
                     data = _iso6B.Count > 0 ? new[] { Antenna }.Concat(_iso6B[0].Take(8)).ToArray() : null;
                     break;
                 case 0x0232:
-                    data = _iso6B.Count > 0 ? Read(_iso6B[0], d[1], d[2]) : null;
+                    data = _iso6B.Count > 0 ? Read(_iso6B[0], d[0], d[1]) : null;
                     break;
                 case 0x0231:
-                    data = _iso6B.Count > 0 ? Write(_iso6B[0], d[1], d.Skip(3).Take(d[2]).ToArray()) : null;
+                    data = _iso6B.Count > 0 ? Write(_iso6B[0], d[0], d.Skip(2).Take(d[1]).ToArray()) : null;
                     break;
                 case 0x3031:
                 case 0x8F31:
                     data = new byte[0];
                     break;
                 case 0xBB21:
-                    Gpo[d[1]] = d[2];
+                    Gpo[d[0]] = d[1];
                     data = new byte[0];
                     break;
             }

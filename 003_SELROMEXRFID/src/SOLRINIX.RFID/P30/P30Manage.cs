@@ -123,6 +123,7 @@ namespace SOLRINIX.RFID.P30
                     if (inputBuffer.Count < LEN_SEVEN) { break; }
                     #endregion
 
+                    _cmdInfo = new CommandInfo();
                     _cmdInfo.Address = Convert.ToInt32(inputBuffer[1] + inputBuffer[2] * 256);
                     _cmdInfo.CID = Convert.ToInt32(inputBuffer[3]) + Convert.ToInt32(inputBuffer[4]) * 256;
                     _cmdInfo.CID1 = Convert.ToInt32(inputBuffer[3]);
