@@ -19,6 +19,11 @@ namespace SELROMEX.Tests
             public int Value;
         }
 
+        private struct Named
+        {
+            public string Name;
+        }
+
         [Fact]
         public void AppSettingsKeepValuesInTheProgramConfigAndInANamedFile()
         {
@@ -53,6 +58,9 @@ namespace SELROMEX.Tests
             Assert.Equal(0x7C, head.Soi);
             Assert.Equal(0x0201, head.Address);
             Assert.Equal(0x06050403, head.Value);
+
+            // 含字符串字段的结构: 新分配的内存里没有可释放的旧字符串
+            Assert.Equal("P30", BytesToStruct<Named>(StructToBytes(new Named { Name = "P30" })).Name);
         }
 
         [Fact]
@@ -69,7 +77,8 @@ namespace SELROMEX.Tests
         {
             byte[] doubled = InsertOX10CHAR(new byte[] { 0x7C, 0x10, 0x02, 0x10, 0x03 });
             Assert.Equal(new byte[] { 0x7C, 0x10, 0x10, 0x02, 0x10, 0x10, 0x03 }, doubled);
-            Assert.Equal(new byte[] { 0x7C, 0x10, 0x02, 0x10, 0x03, 0, 0 }, DeleteOX10CHAR(doubled));
+            Assert.Equal(new byte[] { 0x7C, 0x10, 0x02, 0x10, 0x03 }, DeleteOX10CHAR(doubled));
+            Assert.Equal(new byte[] { 0x7C, 0x10 }, DeleteOX10CHAR(new byte[] { 0x7C, 0x10 }));
         }
 
         [Fact]
@@ -79,8 +88,8 @@ namespace SELROMEX.Tests
             Assert.Equal("45", BCDtoSTRING((byte)0x45));
             Assert.Equal("3412", BCDtoSTRING(new byte[] { 0x12, 0x34 }));
             Assert.Equal("1234", BCDtoSTRING_A(new byte[] { 0x12, 0x34 }));
-            Assert.Equal(new byte[] { 0x02, 0x01, 0x0F, 0x0A }, BianyTOHex(new byte[] { 0x12, 0xAF }));
-            Assert.Equal(new byte[] { 0x12, 0xAF }, HextoBiany(new byte[] { 0x01, 0x02, 0x0A, 0x0F }));
+            Assert.Equal(new byte[] { 0x01, 0x02, 0x0A, 0x0F }, BianyTOHex(new byte[] { 0x12, 0xAF }));
+            Assert.Equal(new byte[] { 0x12, 0xAF }, HextoBiany(BianyTOHex(new byte[] { 0x12, 0xAF })));
         }
 
         [Fact]

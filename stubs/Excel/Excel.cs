@@ -1,10 +1,14 @@
 // Stand-in for Microsoft Excel (a host program, not rebuilt here): only the types and members
 // that SOLRINIX.Base.DataGridViewExport calls. The sheet keeps the text put into its cells by
-// row and column; SaveCopyAs writes it as lines of tab-separated cells, PrintPreview prints them.
+// row and column, and its merged areas (only the upper-left cell of one shows its text); an offset
+// before A1 fails as in Excel. SaveCopyAs writes the sheet as lines of tab-separated cells;
+// PrintPreview prints them in A4 pages, with the print title rows atop each later page and the
+// centre footer under each page.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -58,9 +62,25 @@ namespace Microsoft.Office.Interop.Excel
 
         public void PrintPreview(object enableChanges)
         {
-            foreach (string line in Worksheets.First.Lines())
+            Worksheet sheet = Worksheets.First;
+            List<string> lines = sheet.Lines().ToList();
+            // A4 纵向 842 磅高, 默认行高 15 磅; 标题行 "$m:$n"
+            int perPage = (int)((842 - sheet.PageSetup.TopMargin - sheet.PageSetup.BottomMargin) / 15);
+            int[] titles = sheet.PageSetup.PrintTitleRows.Trim().Split(':').Select(r => int.Parse(r.TrimStart('$'))).ToArray();
+            List<List<string>> pages = new List<List<string>>();
+            for (int next = 0; next < lines.Count;)
             {
-                Console.WriteLine(line);
+                List<string> page = pages.Count == 0 ? new List<string>()
+                    : lines.GetRange(titles[0] - 1, Math.Min(titles[1], lines.Count) - titles[0] + 1);
+                int count = Math.Min(perPage - page.Count, lines.Count - next);
+                page.AddRange(lines.GetRange(next, count));
+                next += count;
+                pages.Add(page);
+            }
+            for (int p = 0; p < pages.Count; p++)
+            {
+                pages[p].ForEach(Console.WriteLine);
+                Console.WriteLine(sheet.PageSetup.CenterFooter.Replace("&P", (p + 1).ToString()).Replace("&N", pages.Count.ToString()));
             }
         }
     }
@@ -78,6 +98,8 @@ namespace Microsoft.Office.Interop.Excel
     public class Worksheet
     {
         internal readonly Dictionary<Tuple<int, int>, string> Cells = new Dictionary<Tuple<int, int>, string>();
+        // 合并区域: 首行, 首列, 行数, 列数
+        internal readonly List<int[]> Merged = new List<int[]>();
 
         public string Name { get; set; }
         public PageSetup PageSetup { get; } = new PageSetup();
@@ -104,7 +126,8 @@ namespace Microsoft.Office.Interop.Excel
                 for (int c = 1; c <= columns; c++)
                 {
                     string text;
-                    texts[c - 1] = Cells.TryGetValue(Tuple.Create(r, c), out text) ? text : "";
+                    bool hidden = Merged.Any(m => r >= m[0] && r < m[0] + m[2] && c >= m[1] && c < m[1] + m[3] && (r != m[0] || c != m[1]));
+                    texts[c - 1] = !hidden && Cells.TryGetValue(Tuple.Create(r, c), out text) ? text : "";
                 }
                 yield return string.Join("\t", texts);
             }
@@ -147,6 +170,10 @@ namespace Microsoft.Office.Interop.Excel
 
         public Range get_Offset(object rows, object columns)
         {
+            if (_row + (int)rows < 1 || _column + (int)columns < 1)
+            {
+                throw new COMException("Exception from HRESULT: 0x800A03EC", unchecked((int)0x800A03EC));
+            }
             return new Range(_sheet, _row + (int)rows, _column + (int)columns, _rows, _columns);
         }
 
@@ -169,7 +196,16 @@ namespace Microsoft.Office.Interop.Excel
         public Range EntireColumn { get { return this; } }
         public Font Font { get; } = new Font();
         public Borders Borders { get; } = new Borders();
-        public object MergeCells { get; set; }
+        public object MergeCells
+        {
+            set
+            {
+                if ((bool)value)
+                {
+                    _sheet.Merged.Add(new[] { _row, _column, _rows, _columns });
+                }
+            }
+        }
         public object RowHeight { get; set; }
         public object ColumnWidth { get; set; }
         public object WrapText { get; set; }

@@ -73,7 +73,7 @@ namespace SOLRINIX.Base
             IntPtr buffer = Marshal.AllocHGlobal(rawsize);
             try
             {
-                Marshal.StructureToPtr(packet, buffer, true);
+                Marshal.StructureToPtr(packet, buffer, false);
                 Marshal.Copy(buffer, rawdatas, 0, rawsize);
             }
             finally
@@ -89,6 +89,7 @@ namespace SOLRINIX.Base
 
         public static int ByteTOint32(byte[] D)
         {
+            D = (byte[])D.Clone();
             Array.Reverse(D);
             return BitConverter.ToInt32(D, 0);
         }
@@ -96,6 +97,7 @@ namespace SOLRINIX.Base
 
         public static long ByteTOint64(byte[] D)
         {
+            D = (byte[])D.Clone();
             Array.Reverse(D);
             return BitConverter.ToInt64(D, 0);
         }
@@ -145,9 +147,10 @@ namespace SOLRINIX.Base
         protected static byte[] DeleteOX10CHAR(byte[] recoures)
         {
             byte[] dester = new byte[recoures.Length];
-            for (int i = 0, j = 0; i < recoures.Length; i++, j++)
+            int j = 0;
+            for (int i = 0; i < recoures.Length; i++, j++)
             {
-                if (recoures[i] == 0x10 && recoures[i + 1] == 0x10)
+                if (recoures[i] == 0x10 && i + 1 < recoures.Length && recoures[i + 1] == 0x10)
                 {
                     dester[j] = 0X10;
                     i++;
@@ -157,6 +160,7 @@ namespace SOLRINIX.Base
                     dester[j] = recoures[i];
                 }
             }
+            Array.Resize(ref dester, j);
             return dester;
         }
 
@@ -180,7 +184,7 @@ namespace SOLRINIX.Base
         public static string BCDtoSTRING(byte[] j)
         {
             string s="";
-            byte[] whb = j;
+            byte[] whb = (byte[])j.Clone();
             Array.Reverse(whb);
                 foreach (byte q in whb)
             {
@@ -204,8 +208,8 @@ namespace SOLRINIX.Base
             byte[] WHB = new byte[Des.Length * 2];
             for (int i = 0, j = 0; i < Des.Length; i++)
             {
-                byte left = (byte)((byte)(Des[i] << 4) >> 4);//取低四位
-                byte right = (byte)(Des[i] >> 4);//取高四位
+                byte left = (byte)(Des[i] >> 4);//取高四位
+                byte right = (byte)((byte)(Des[i] << 4) >> 4);//取低四位
                 WHB[j++] = left;//追加8个位字符
                 WHB[j++] = right;//追加8个位字符
             }
@@ -235,7 +239,7 @@ namespace SOLRINIX.Base
         public static string BCDtoSTRING_A(byte[] j)
         {
             string s = "";
-            byte[] whb = j;
+            byte[] whb = (byte[])j.Clone();
                 Array.Reverse(whb);
          
             foreach (byte q in whb)

@@ -90,7 +90,7 @@ namespace SOLRINIX.Base
             //--工作表名称
             worksheet.Name = caption;
             //--单元格
-            Excel::Range range = worksheet.get_Range("A1", Type.Missing).get_Resize(2, gridView.ColumnCount);
+            Excel::Range range = worksheet.get_Range("A1", Type.Missing).get_Resize(1, gridView.ColumnCount);
             range.MergeCells = true;
             range.Font.Size = 18;
             range.Font.Bold = true;
@@ -102,7 +102,7 @@ namespace SOLRINIX.Base
             range.MergeCells = true;
             range.HorizontalAlignment = Excel::XlHAlign.xlHAlignLeft;
             range.Value2 = string.Format((language == CHN) ? "    操作员: {0}" : "    Operator: {0}", user);
-            range = range.get_Offset(0, gridView.ColumnCount % 2 + 1).get_Resize(1, gridView.ColumnCount / 2);
+            range = range.get_Offset(0, gridView.ColumnCount / 2 + gridView.ColumnCount % 2).get_Resize(1, gridView.ColumnCount / 2);
             range.Font.Size = 10;
             range.MergeCells = true;
             range.HorizontalAlignment = Excel::XlHAlign.xlHAlignRight;
@@ -141,7 +141,7 @@ namespace SOLRINIX.Base
             //--自动调整列宽
             range.EntireColumn.AutoFit();
             //--冻结表头
-            worksheet.get_Range("A5", Type.Missing).Select();
+            worksheet.get_Range("A4", Type.Missing).Select();
             excel.ActiveWindow.FreezePanes = true;
             //--显示excel
             excel.Visible = true;
@@ -203,8 +203,8 @@ namespace SOLRINIX.Base
             worksheet.PageSetup.FooterMargin = excel.InchesToPoints(0.393700787401575);
             //--是否水平居中
             worksheet.PageSetup.CenterHorizontally = true;
-            //--标题打印范围1到3行，每页都打印
-            worksheet.PageSetup.PrintTitleRows = "$1:$3 ";
+            //--标题打印范围第1行，每页都打印
+            worksheet.PageSetup.PrintTitleRows = "$1:$1 ";
             //--纸张：A4
             worksheet.PageSetup.PaperSize = Excel::XlPaperSize.xlPaperA4;
             //--方向：纵向
@@ -316,7 +316,7 @@ namespace SOLRINIX.Base
             //--工作表名称
             worksheet.Name = caption;
             //--单元格
-            Excel::Range range = worksheet.get_Range("A1", Type.Missing).get_Resize(2, gridView.ColumnCount);
+            Excel::Range range = worksheet.get_Range("A1", Type.Missing).get_Resize(1, gridView.ColumnCount);
             range.MergeCells = true;
             range.Font.Size = 18;
             range.Font.Bold = true;
@@ -328,7 +328,7 @@ namespace SOLRINIX.Base
             range.MergeCells = true;
             range.HorizontalAlignment = Excel::XlHAlign.xlHAlignLeft;
             range.Value2 = string.Format((language == CHN) ? "    操作员: {0}" : "    Operator: {0}", user);
-            range = range.get_Offset(0, gridView.ColumnCount % 2 + 1).get_Resize(1, gridView.ColumnCount / 2);
+            range = range.get_Offset(0, gridView.ColumnCount / 2 + gridView.ColumnCount % 2).get_Resize(1, gridView.ColumnCount / 2);
             range.Font.Size = 10;
             range.MergeCells = true;
             range.HorizontalAlignment = Excel::XlHAlign.xlHAlignRight;
@@ -367,7 +367,7 @@ namespace SOLRINIX.Base
             //--自动调整列宽
             range.EntireColumn.AutoFit();
             //--冻结表头
-            worksheet.get_Range("A5", Type.Missing).Select();
+            worksheet.get_Range("A4", Type.Missing).Select();
             excel.ActiveWindow.FreezePanes = true;
             //--显示excel
             excel.Visible = true;
@@ -405,8 +405,8 @@ namespace SOLRINIX.Base
             worksheet.PageSetup.FooterMargin = excel.InchesToPoints(0.393700787401575);
             //--是否水平居中
             worksheet.PageSetup.CenterHorizontally = true;
-            //--标题打印范围1到3行，每页都打印
-            worksheet.PageSetup.PrintTitleRows = "$1:$3 ";
+            //--标题打印范围第1行，每页都打印
+            worksheet.PageSetup.PrintTitleRows = "$1:$1 ";
             //--纸张：A4
             worksheet.PageSetup.PaperSize = Excel::XlPaperSize.xlPaperA4;
             //--方向：纵向
