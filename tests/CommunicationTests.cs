@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -12,6 +13,13 @@ using Xunit;
 
 namespace SELROMEX.Tests
 {
+    // 测量本进程的 CPU 时间时, 不与其他测试并行
+    [CollectionDefinition("Alone", DisableParallelization = true)]
+    public class AloneCollection
+    {
+    }
+
+    [Collection("Alone")]
     public class CommunicationTests
     {
         private static void AssertInformationAndTag(P30Comm comm)
@@ -89,6 +97,12 @@ namespace SELROMEX.Tests
                 int seen = cards.Count;
                 Thread.Sleep(700);
                 Assert.Equal(seen, cards.Count);
+
+                // 再次进入主动模式, 刷卡事件重新开始
+                comm.Mode = CommMode.Active;
+                Thread.Sleep(700);
+                comm.Mode = CommMode.Passive;
+                Assert.True(cards.Count > seen);
             }
             return cards;
         }
@@ -103,6 +117,52 @@ namespace SELROMEX.Tests
             List<string> mult = CardsInActiveMode(Stand.Epc1, Stand.Epc2);
             Assert.Contains("2 1 " + Stand.Epc1, mult);
             Assert.Contains("2 1 " + Stand.Epc2, mult);
+        }
+
+        [Fact]
+        public void CommunicationInActiveModeGetsItsOwnReply()
+        {
+            using (ReaderStub reader = Stand.Start("p30", false, Stand.Epc1))
+            {
+                P30Comm comm = new P30Comm();
+                comm.Connect("127.0.0.1", reader.Port);
+                comm.Mode = CommMode.Active;
+                for (int i = 0; i < 5; i++)
+                {
+                    AssertInformationAndTag(comm);
+                }
+                comm.Mode = CommMode.Passive;
+            }
+        }
+
+        [Fact]
+        public void FailingPollsInActiveModeStillPause()
+        {
+            using (ReaderStub reader = Stand.Start("p30", false))
+            {
+                P30Comm comm = new P30Comm();
+                comm.Connect("127.0.0.1", reader.Port);
+                comm.Mode = CommMode.Active;
+                comm.DisConnect();// 连接已关闭, 每次轮询都出错
+                TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+                Thread.Sleep(1000);
+                TimeSpan used = Process.GetCurrentProcess().TotalProcessorTime - cpu;
+                comm.Mode = CommMode.Passive;
+                Assert.True(used.TotalMilliseconds < 500, used.ToString());
+            }
+        }
+
+        [Fact]
+        public void DroppedCommBaseIsFinalized()
+        {
+            WeakReference dropped = null;
+            Thread owner = new Thread(() => dropped = new WeakReference(new P30Comm()));
+            owner.Start();
+            owner.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(dropped.IsAlive);
         }
 
         [Fact]

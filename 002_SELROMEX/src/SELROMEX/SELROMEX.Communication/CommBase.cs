@@ -55,9 +55,10 @@ namespace SOLRINIX.Communication
         TcpClient sk = new TcpClient();
 
         Thread ThreadP;
+        // Communication 收发期间, 后台线程不读取端口
+        readonly object _commLock = new object();
         public CommBase()//构造函数
         {
-            ThreadPStart();
         }
 
         ~CommBase()//析构函数
@@ -89,24 +90,28 @@ namespace SOLRINIX.Communication
             {
                 try
                 {
-                    if (_commType == CommType.Net && _commMode == CommMode.Active && sk.Available > 0)
+                    byte[] bRet = null;
+                    object sender = null;
+                    lock (_commLock)
                     {
-                        byte[] bRet;
-                        bRet = new byte[sk.Available];
-                        int LRet = sk.GetStream().Read(bRet, 0, bRet.Length);
-                        if (DataReceived != null) DataReceived(sk, bRet);
+                        if (_commType == CommType.Net && _commMode == CommMode.Active && sk.Available > 0)
+                        {
+                            bRet = new byte[sk.Available];
+                            int LRet = sk.GetStream().Read(bRet, 0, bRet.Length);
+                            sender = sk;
+                        }
+                        else if (_commType == CommType.Serial && _commMode == CommMode.Active && sp.BytesToRead > 0)
+                        {
+                            bRet = new byte[sp.BytesToRead];
+                            sp.Read(bRet, 0, bRet.Length);
+                            sender = sp;
+                        }
                     }
-                    else if (_commType == CommType.Serial && _commMode == CommMode.Active && sp.BytesToRead > 0)
-                    {
-                        byte[] bRet;
-                        bRet = new byte[sp.BytesToRead];
-                        sp.Read(bRet, 0, bRet.Length);
-                        if (DataReceived != null) DataReceived(sp, bRet);
-                    }
-
-                    Thread.Sleep(50);
+                    if (bRet != null && DataReceived != null) DataReceived(sender, bRet);
                 }
                 catch { }
+
+                Thread.Sleep(50);
             }
         }
 
@@ -132,6 +137,7 @@ namespace SOLRINIX.Communication
                         if (ret == Quote.SUCCEED)
                         {
                             _commMode = mode;
+                            ThreadPStart();
                         }
                         return ret;
                     case CommMode.Passive:
@@ -139,6 +145,7 @@ namespace SOLRINIX.Communication
                         if (ret == Quote.SUCCEED)
                         {
                             _commMode = mode;
+                            ThreadPStop();
                         }
                         return ret;
                 }
@@ -254,6 +261,7 @@ namespace SOLRINIX.Communication
             }
 
             ret = Quote.FAIL;
+            Monitor.Enter(_commLock);
             try
             {
                 switch (_commType)
@@ -316,6 +324,10 @@ namespace SOLRINIX.Communication
             catch
             {
                 ret = Quote.ERROR_RECIVE;
+            }
+            finally
+            {
+                Monitor.Exit(_commLock);
             }
             if (_commMode == CommMode.Passive)
             {

@@ -27,7 +27,7 @@ namespace SOLRINIX.Communication
 
         private string ByteArrayToHexString(byte[] bytArray)
         {
-            StringBuilder builder = null;
+            StringBuilder builder = new StringBuilder();
 
             try
             {
