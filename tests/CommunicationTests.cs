@@ -110,9 +110,9 @@ namespace SELROMEX.Tests
         [Fact]
         public void ActiveModeRaisesCardReceivedForSingleAndMultiReports()
         {
-            List<string> single = CardsInActiveMode(Stand.Epc1);
+            List<string> single = CardsInActiveMode(Stand.FrameLikeEpc);
             Assert.NotEmpty(single);
-            Assert.All(single, c => Assert.Equal("1 1 " + Stand.Epc1, c));
+            Assert.All(single, c => Assert.Equal("1 1 " + Stand.FrameLikeEpc, c));
 
             List<string> mult = CardsInActiveMode(Stand.Epc1, Stand.Epc2);
             Assert.Contains("2 1 " + Stand.Epc1, mult);

@@ -151,6 +151,24 @@ namespace SELROMEX.Tests
         }
 
         [Fact]
+        public void InputReceivedGoesOnAfterAHandlerThrows()
+        {
+            P20Manage manage = new P20Manage();
+            int calls = 0;
+            manage.InfoReceived += info =>
+            {
+                if (++calls == 1)
+                    throw new System.InvalidOperationException();
+            };
+            byte[] frame = ConvetToolBase.HexStringToByteArray("CC010001080E01" + Stand.Epc1 + "33");
+            List<byte> input = new List<byte>(frame);
+            Assert.Throws<System.InvalidOperationException>(() => manage.InputReceived(ref input));
+            input = new List<byte>(frame);
+            manage.InputReceived(ref input);
+            Assert.Equal(3, calls);// 出错的那帧仍在缓冲区, 与新帧一起再处理
+        }
+
+        [Fact]
         public void ConverterFramesCarryAValidChecksum()
         {
             P20Command command = new P20Command();

@@ -121,14 +121,14 @@ namespace SELROMEX.Tests
         }
 
         [Fact]
-        public void NewAddressIsUsedAfterGetInfomation()
+        public void NewAddressIsUsedAfterSetAddress()
         {
             using (ReaderStub reader = Stand.Start("p30", false, Stand.Epc1))
             {
                 P30Comm comm = Connect(reader);
                 Assert.Equal(0, comm.SetAddress(0x0105));
                 byte[] card = null;
-                Assert.Equal(Quote.TIMEOUT_RECIVE, comm.GetEPCSingleCard(ref card));
+                Assert.Equal(0, comm.GetEPCSingleCard(ref card));
                 Assert.Equal(0, comm.GetInfomation());
                 Assert.Equal(0x0105, comm.Address);
                 Assert.Equal(0, comm.GetEPCSingleCard(ref card));
@@ -139,7 +139,7 @@ namespace SELROMEX.Tests
         public void InputManageListsSingleAndMultiReportsAfterNoise()
         {
             List<byte> buffer = new List<byte> { 0x01, 0x7C };
-            buffer.AddRange(ConvetToolBase.HexStringToByteArray("CC0100 1000 0D 01" + Stand.Epc1 + "2D"));
+            buffer.AddRange(ConvetToolBase.HexStringToByteArray("CC0100 1000 0D 01" + Stand.FrameLikeEpc + "21"));
             buffer.AddRange(ConvetToolBase.HexStringToByteArray("CC0100 1100 02 0E 01" + Stand.Epc1 + "17 01" + Stand.Epc2 + "EA 12"));
             List<CommandInfo> infoList = null;
 
@@ -147,7 +147,7 @@ namespace SELROMEX.Tests
             Assert.Equal(2, infoList.Count);
             Assert.Equal(0x10, infoList[0].CID1);
             Assert.Equal(1, infoList[0].Count);
-            Assert.Equal("01" + Stand.Epc1, infoList[0].DataString);
+            Assert.Equal("01" + Stand.FrameLikeEpc, infoList[0].DataString);
             Assert.Equal(0x11, infoList[1].CID1);
             Assert.Equal(2, infoList[1].Count);
             Assert.Equal(14, infoList[1].Long);

@@ -190,7 +190,7 @@ namespace Reader
         // 7C addrL addrH CID1 CID2 LEN DATA CS, d = DATA
         private byte[] AnswerP30(byte[] f)
         {
-            if (f.Length < 7 || f[0] != 0x7C || Sum(f, f.Length - 1) != f[f.Length - 1] || !ForMe(f))
+            if (!Wellformed(f) || !ForMe(f))
             {
                 return null;
             }
@@ -287,10 +287,10 @@ namespace Reader
 
         #region P20
 
-        // 7C addrL addrH CID1 CID2 DATA CS 00
+        // 7C addrL addrH CID1 CID2 LEN DATA CS, d = DATA
         private byte[] AnswerP20(byte[] f)
         {
-            if (f.Length < 7 || f[0] != 0x7C || Sum(f, f.Length - 2) != f[f.Length - 2])
+            if (!Wellformed(f))
             {
                 return null;
             }
@@ -302,7 +302,7 @@ namespace Reader
             {
                 return null;
             }
-            byte[] d = f.Skip(5).Take(f.Length - 7).ToArray();
+            byte[] d = f.Skip(6).Take(f[5]).ToArray();
             byte[] data = null;
             switch (f[3] << 8 | f[4])
             {
@@ -392,6 +392,12 @@ namespace Reader
         }
 
         #endregion
+
+        // 帧头 7C, LEN 等于数据字节数, 末字节为校验和; 不合格的帧不应答
+        private static bool Wellformed(byte[] f)
+        {
+            return f.Length >= 7 && f[0] == 0x7C && f[5] == f.Length - 7 && Sum(f, f.Length - 1) == f[f.Length - 1];
+        }
 
         private bool ForMe(byte[] f)
         {

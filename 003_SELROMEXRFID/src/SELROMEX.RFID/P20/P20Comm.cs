@@ -293,6 +293,7 @@ namespace SELROMEX.RFID.P20
 
             if (rcvData.Length >= 6 && rcvData[5] == 1 && rcvData[3] == 140)
             {
+                ReadInformation.Address = para;
                 return 0;
             }
             else

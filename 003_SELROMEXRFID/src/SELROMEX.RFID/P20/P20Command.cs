@@ -24,6 +24,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = 0xBB;
             s[i++] = 0x80;
             s[i++] = 0x20;
+            s[i++] = 0x00;
             s[i++] = ReturnCheckSum(s, 0, i);
             return s;
         }
@@ -37,6 +38,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x01;
             s[i++] = 0x07;
+            s[i++] = 0x00;
             s[i++] = ReturnCheckSum(s, 0, i);
             return s;
         }
@@ -50,6 +52,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x02;
             s[i++] = 0x07;
+            s[i++] = 0x02;
             s[i++] = state;
             s[i++] = length;
             s[i++] = ReturnCheckSum(s, 0, i);
@@ -65,6 +68,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x03;
             s[i++] = 0x07;
+            s[i++] = (byte)(2 + length);
             s[i++] = state;
             s[i++] = length;
             for (var j = 0; j < length; j++)
@@ -84,6 +88,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x01;
             s[i++] = 0x08;
+            s[i++] = 0x00;
             s[i++] = ReturnCheckSum(s, 0, i);
             return s;
         }
@@ -97,6 +102,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x02;
             s[i++] = 0x08;
+            s[i++] = 0x03;
             s[i++] = mem;
             s[i++] = state;
             s[i++] = (byte)(length % 2 > 0 ? (length / 2 + 1) : (length / 2));//word length.
@@ -114,6 +120,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x03;
             s[i++] = 0x08;
+            s[i++] = (byte)(3 + len * 2);
             s[i++] = mem;
             s[i++] = state;
             s[i++] = (byte)len;//word length.
@@ -138,6 +145,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x82;
             s[i++] = 0x30;
+            s[i++] = 0x00;
             s[i++] = ReturnCheckSum(s, 0, i);
             return s;
         }
@@ -152,6 +160,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x81;
             s[i++] = 0x30;
+            s[i++] = (byte)para.Length;
             for (var j = 0; j < para.Length; j++)
             {
                 s[i++] = para[j];
@@ -169,6 +178,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x8C;
             s[i++] = 0x70;
+            s[i++] = 0x02;
             s[i++] = (byte)(paraAddr % 256);
             s[i++] = (byte)(paraAddr / 256);
             s[i++] = ReturnCheckSum(s, 0, i);
@@ -184,6 +194,7 @@ namespace SELROMEX.RFID.P20
             s[i++] = (byte)(address / 256);
             s[i++] = 0x87;
             s[i++] = 0x20;
+            s[i++] = 0x02;
             s[i++] = (byte)position;
             s[i++] = (byte)action;
             s[i++] = ReturnCheckSum(s, 0, i);

@@ -98,8 +98,10 @@ namespace SELROMEX.RFID.P20
             {
                 throw ex;
             }
-
-            _manageflag = false;
+            finally
+            {
+                _manageflag = false;
+            }
 
             return retvalue;
         }

@@ -418,6 +418,8 @@ namespace SOLRINIX.RFID.P30
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
             retvalue = CheckRecvData(retvalue, rcvData, 130, 49);
+            if (retvalue == 0)
+                ReadInformation.Address = para;
 
             return retvalue;
         }

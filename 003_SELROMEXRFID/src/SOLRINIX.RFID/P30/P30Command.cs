@@ -183,7 +183,7 @@ namespace SOLRINIX.RFID.P30
             protocalData.Add((byte)(address / 256));
             protocalData.Add(0x12);
             protocalData.Add(0x31);
-            protocalData.Add((byte)(3 + wordLen));
+            protocalData.Add((byte)(3 + wordLen * 2));
             protocalData.Add(mem);
             protocalData.Add(state);
             protocalData.Add((byte)wordLen);
@@ -251,7 +251,7 @@ namespace SOLRINIX.RFID.P30
             protocalData.Add((byte)(address / 256));
             protocalData.Add(0x22);
             protocalData.Add(0x31);
-            protocalData.Add((byte)(4 + wordLen + appointLen));
+            protocalData.Add((byte)(4 + wordLen * 2 + appointLen));
             protocalData.Add(appointLen);
             for (var i = 0; i < appointLen; i++)
             {

@@ -90,7 +90,7 @@ namespace SOLRINIX.RFID.P30
                     }
 
 
-                    inputBuffer.RemoveRange(0, LEN_SIX);
+                    inputBuffer.RemoveRange(0, LEN_SEVEN + _cmdInfo.Length);
 
                 }
 
@@ -167,7 +167,7 @@ namespace SOLRINIX.RFID.P30
                     }
 
 
-                    inputBuffer.RemoveRange(0, LEN_SIX);
+                    inputBuffer.RemoveRange(0, LEN_SEVEN + _cmdInfo.Length);
 
 
                 }
