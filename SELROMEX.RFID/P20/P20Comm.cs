@@ -51,9 +51,9 @@ namespace SELROMEX.RFID.P20
         {
             switch (info.CID)
             { 
-                case 0x0701:
-                case 0x0801:
-                case 0x0802:
+                case P20Quote.IDEN_6B:
+                case P20Quote.IDEN_6C:
+                case P20Quote.GET_6C:
                     DealSingleCard(info);
                     break;
             }

@@ -204,7 +204,7 @@ namespace SELROMEX.RFID.P20
         public byte[] GetConverter()
         {
             var i = 0;
-            var s = new byte[7];
+            var s = new byte[LEN_SEVEN];
             s[i++] = SOI_SEND;
             s[i++] = 0xFF;
             s[i++] = 0xFF;
@@ -218,7 +218,7 @@ namespace SELROMEX.RFID.P20
         public byte[] SetConverter(byte[] para)
         {
             var i = 0;
-            var len = para.Length + 7;
+            var len = para.Length + LEN_SEVEN;
             var s = new byte[len];
             s[i++] = SOI_SEND;
             s[i++] = 0xFF;

@@ -42,18 +42,18 @@ namespace SELROMEX.RFID.P20
             _manageflag = true;
             try
             {
-                while (inputBuffer.Count >= 6)
+                while (inputBuffer.Count >= LEN_SIX)
                 {
                     // 判断包头
-                    while (inputBuffer[0] != 0xCC)
+                    while (inputBuffer[0] != SOI_RECIVE)
                     {
                         inputBuffer.RemoveAt(0);
 
-                        if (inputBuffer.Count < 6)
+                        if (inputBuffer.Count < LEN_SIX)
                             break;
                     }
 
-                    if (inputBuffer.Count < 6)
+                    if (inputBuffer.Count < LEN_SIX)
                         break;
 
                     _cmdInfo.Address = Convert.ToInt32(inputBuffer[1] + inputBuffer[2] * 256);
@@ -68,10 +68,10 @@ namespace SELROMEX.RFID.P20
                     {
                         _cmdInfo.Length = _cmdInfo.Count - 1;
 
-                        if (inputBuffer.Count < 6 + _cmdInfo.Length)
+                        if (inputBuffer.Count < LEN_SIX + _cmdInfo.Length)
                             break;
 
-                        _cmdInfo.DataBytes = ConvetToolBase.GetData(inputBuffer, 6, _cmdInfo.Length);
+                        _cmdInfo.DataBytes = ConvetToolBase.GetData(inputBuffer, LEN_SIX, _cmdInfo.Length);
                         retvalue = true;
 
                         if(InfoReceived != null)
@@ -81,17 +81,17 @@ namespace SELROMEX.RFID.P20
                     {
                         _cmdInfo.Length = _cmdInfo.Count - 1;
 
-                        if (inputBuffer.Count < 6 + _cmdInfo.Length)
+                        if (inputBuffer.Count < LEN_SIX + _cmdInfo.Length)
                             break;
 
-                        _cmdInfo.DataBytes = ConvetToolBase.GetData(inputBuffer, 6, _cmdInfo.Length);
+                        _cmdInfo.DataBytes = ConvetToolBase.GetData(inputBuffer, LEN_SIX, _cmdInfo.Length);
                         retvalue = true;
 
                         if (InfoReceived != null)
                             InfoReceived(_cmdInfo);
                     }
 
-                    inputBuffer.RemoveRange(0, 6 + _cmdInfo.Length);
+                    inputBuffer.RemoveRange(0, LEN_SIX + _cmdInfo.Length);
                 }
             }
             catch (Exception ex)
@@ -113,18 +113,18 @@ namespace SELROMEX.RFID.P20
             CommandInfo cmdInfo = new CommandInfo();
             try
             {
-                while (inputBuffer.Count >= 6)
+                while (inputBuffer.Count >= LEN_SIX)
                 {
                     // 判断包头
-                    while (inputBuffer[0] != 0xCC)
+                    while (inputBuffer[0] != SOI_RECIVE)
                     {
                         inputBuffer.RemoveAt(0);
 
-                        if (inputBuffer.Count < 6)
+                        if (inputBuffer.Count < LEN_SIX)
                             break;
                     }
 
-                    if (inputBuffer.Count < 6)
+                    if (inputBuffer.Count < LEN_SIX)
                         break;
 
                     cmdInfo = new CommandInfo();
@@ -140,10 +140,10 @@ namespace SELROMEX.RFID.P20
                     {
                         cmdInfo.Length = cmdInfo.Count - 1;
 
-                        if (inputBuffer.Count < 6 + cmdInfo.Length)
+                        if (inputBuffer.Count < LEN_SIX + cmdInfo.Length)
                             break;
 
-                        cmdInfo.DataBytes = ConvetToolBase.GetData(inputBuffer, 6, cmdInfo.Length);
+                        cmdInfo.DataBytes = ConvetToolBase.GetData(inputBuffer, LEN_SIX, cmdInfo.Length);
                         infoList.Add(cmdInfo);
                         retvalue = true;
                     }
@@ -151,15 +151,15 @@ namespace SELROMEX.RFID.P20
                     {
                         cmdInfo.Length = cmdInfo.Count - 1;
 
-                        if (inputBuffer.Count < 6 + cmdInfo.Length)
+                        if (inputBuffer.Count < LEN_SIX + cmdInfo.Length)
                             break;
 
-                        cmdInfo.DataBytes = ConvetToolBase.GetData(inputBuffer, 6, cmdInfo.Length);
+                        cmdInfo.DataBytes = ConvetToolBase.GetData(inputBuffer, LEN_SIX, cmdInfo.Length);
                         infoList.Add(cmdInfo);
                         retvalue = true;
                     }
 
-                    inputBuffer.RemoveRange(0, 6 + cmdInfo.Length);
+                    inputBuffer.RemoveRange(0, LEN_SIX + cmdInfo.Length);
                 }
             }
             catch (Exception ex)

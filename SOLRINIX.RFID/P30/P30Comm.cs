@@ -50,12 +50,12 @@ namespace SOLRINIX.RFID.P30
         {
             switch (info.CID1)
             { 
-                case 17:
-                case 34:
+                case P30Quote.EPC_MULT:
+                case P30Quote.EPC_APPOINT:
                     DealMultCard(info);
                     break;
 
-                case 16:
+                case P30Quote.EPC_IDEN:
                     DealSingleCard(info);
                     break;
             }
@@ -88,21 +88,21 @@ namespace SOLRINIX.RFID.P30
         }
 
         #region load
-        private int CheckRecvData(int fCount, byte[] rcvData, int cid, int isSet)
+        private int CheckRecvData(int retvalue, byte[] rcvData, int cid1, int cid2)
         {
-            if (fCount != 0)
-                return fCount;
+            if (retvalue != 0)
+                return retvalue;
 
-            if (rcvData.Length >= 6 && rcvData[4] == 0 && rcvData[3] == cid)
+            if (rcvData.Length >= 6 && rcvData[4] == 0 && rcvData[3] == cid1)
             {
                 return 0;
             }
             else
             {
-                if (isSet == 49)
-                    return 203;
+                if (cid2 == P30Quote.COMM_SET)
+                    return Quote.ERROR_SET;
                 else
-                    return 202;
+                    return Quote.ERROR_GET;
             }
         }
 
@@ -115,7 +115,7 @@ namespace SOLRINIX.RFID.P30
             
             byte[] rcvData = new byte[1];
             int retvalue = Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 130, 50);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.INFO, P30Quote.COMM_GET);
             if (retvalue == 0)
             {
                 rcvData = ConvetToolBase.GetData(rcvData, 6, rcvData[5]);
@@ -147,7 +147,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rtnData, 129, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.PARA, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 6, rtnData[5]); 
 
@@ -162,7 +162,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 129, 49);            
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.PARA, P30Quote.COMM_SET);            
 
             return retvalue;
         }
@@ -175,7 +175,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rtnData, 185, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.TCPIP, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 6, rtnData[5]);
 
@@ -190,7 +190,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 185, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.TCPIP, P30Quote.COMM_SET);
 
             return retvalue;
         }
@@ -203,7 +203,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rtnData, 184, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.CANBUS, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 6, rtnData[5]);
 
@@ -218,7 +218,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 184, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.CANBUS, P30Quote.COMM_SET);
 
             return retvalue;
         }
@@ -232,7 +232,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rtnData, 186, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.SYRIS, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 6, rtnData[5]);
 
@@ -247,7 +247,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 186, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.SYRIS, P30Quote.COMM_SET);
 
             return retvalue;
         }
@@ -261,7 +261,7 @@ namespace SOLRINIX.RFID.P30
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
 
-            retvalue = CheckRecvData(retvalue, rtnData, 16, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.EPC_IDEN, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 6, rtnData[5]);
 
@@ -276,7 +276,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rtnData, 18, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.EPC_RW, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 6, rtnData[5]);
 
@@ -291,7 +291,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 18, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.EPC_RW, P30Quote.COMM_SET);
 
             return retvalue;
         }
@@ -305,7 +305,7 @@ namespace SOLRINIX.RFID.P30
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
 
-            retvalue = CheckRecvData(retvalue, rtnData, 17, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.EPC_MULT, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 5, rtnData[5]*rtnData[6]+2);
 
@@ -320,7 +320,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rtnData, 34, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.EPC_APPOINT, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 6, rtnData[5]);
 
@@ -335,7 +335,7 @@ namespace SOLRINIX.RFID.P30
             byte[] cmdDataBytes = pcCommand.Write6CAppoint(Address, mem, state, len, sndData,appointLen,appointData);
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 34, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.EPC_APPOINT, P30Quote.COMM_SET);
 
             return retvalue;
         }
@@ -348,7 +348,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rtnData, 1, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.ISO6B_IDEN, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 6, rtnData[5]);
 
@@ -363,7 +363,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rtnData = new byte[1];
             int retvalue = base.Communication(ref rtnData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rtnData, 2, 50);
+            retvalue = CheckRecvData(retvalue, rtnData, P30Quote.ISO6B_RW, P30Quote.COMM_GET);
             if (retvalue == 0)
                 rcvData = ConvetToolBase.GetData(rtnData, 6, rtnData[5]);
 
@@ -378,7 +378,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 2, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.ISO6B_RW, P30Quote.COMM_SET);
 
             return retvalue;
         }
@@ -391,7 +391,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 48, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.SECRET, P30Quote.COMM_SET);
 
             return retvalue;
         }
@@ -404,7 +404,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 143, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.SOFTRESET, P30Quote.COMM_SET);
 
             return retvalue;
         }
@@ -417,7 +417,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 130, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.INFO, P30Quote.COMM_SET);
             if (retvalue == 0)
                 ReadInformation.Address = para;
 
@@ -432,7 +432,7 @@ namespace SOLRINIX.RFID.P30
 
             byte[] rcvData = new byte[0];
             int retvalue = base.Communication(ref rcvData, cmdDataBytes);
-            retvalue = CheckRecvData(retvalue, rcvData, 187, 49);
+            retvalue = CheckRecvData(retvalue, rcvData, P30Quote.REMOTE, P30Quote.COMM_SET);
 
             return retvalue;
         }

@@ -23,11 +23,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] GetInformation()
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
-            protocalData.Add(0xff);
-            protocalData.Add(0xff);
-            protocalData.Add(0x82);
-            protocalData.Add(0x32);
+            protocalData.Add(SOI_SEND);
+            protocalData.Add(ADDR_PUB);
+            protocalData.Add(ADDR_PUB);
+            protocalData.Add(INFO);
+            protocalData.Add(COMM_GET);
             protocalData.Add(0x00);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
             return protocalData.ToArray();
@@ -36,11 +36,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] GetParameters(int address)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0x81);
-            protocalData.Add(0x32);
+            protocalData.Add(PARA);
+            protocalData.Add(COMM_GET);
             protocalData.Add(0x00);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
             return protocalData.ToArray();
@@ -49,11 +49,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] SetParameters(int address, byte[] para)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0x81);
-            protocalData.Add(0x31);
+            protocalData.Add(PARA);
+            protocalData.Add(COMM_SET);
             protocalData.Add((byte)para.Length);
             protocalData.AddRange(para);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
@@ -63,11 +63,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] GetTcpip(int address)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0xB9);
-            protocalData.Add(0x22);
+            protocalData.Add(TCPIP);
+            protocalData.Add(SENIOR_GET);
             protocalData.Add(0x00);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
             return protocalData.ToArray();
@@ -76,11 +76,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] SetTcpip(int address, byte[] para)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0xB9);
-            protocalData.Add(0x21);
+            protocalData.Add(TCPIP);
+            protocalData.Add(SENIOR_SET);
             protocalData.Add((byte)para.Length);
             protocalData.AddRange(para);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
@@ -90,11 +90,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] GetCanbus(int address)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0xB8);
-            protocalData.Add(0x22);
+            protocalData.Add(CANBUS);
+            protocalData.Add(SENIOR_GET);
             protocalData.Add(0x00);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
             return protocalData.ToArray();
@@ -103,11 +103,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] SetCanbus(int address, byte[] para)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0xB8);
-            protocalData.Add(0x21);
+            protocalData.Add(CANBUS);
+            protocalData.Add(SENIOR_SET);
             protocalData.Add((byte)para.Length);
             protocalData.AddRange(para);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
@@ -117,11 +117,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] GetSyris(int address)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0xBA);
-            protocalData.Add(0x22);
+            protocalData.Add(SYRIS);
+            protocalData.Add(SENIOR_GET);
             protocalData.Add(0x00);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
             return protocalData.ToArray();
@@ -130,11 +130,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] SetSyris(int address, byte[] para)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0xBA);
-            protocalData.Add(0x21);
+            protocalData.Add(SYRIS);
+            protocalData.Add(SENIOR_SET);
             protocalData.Add((byte)para.Length);
             protocalData.AddRange(para);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
@@ -147,11 +147,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] Identify6C(int address)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0x10);
-            protocalData.Add(0x32);
+            protocalData.Add(EPC_IDEN);
+            protocalData.Add(COMM_GET);
             protocalData.Add(0x00);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
             return protocalData.ToArray();
@@ -161,11 +161,11 @@ namespace SOLRINIX.RFID.P30
         {
             var wordLen = length % 2 > 0 ? (length / 2 + 1) : (length / 2);
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0x12);
-            protocalData.Add(0x32);
+            protocalData.Add(EPC_RW);
+            protocalData.Add(COMM_GET);
             protocalData.Add(0x03);
             protocalData.Add(mem);
             protocalData.Add(state);
@@ -178,11 +178,11 @@ namespace SOLRINIX.RFID.P30
         {
             var wordLen = length % 2 > 0 ? (length / 2 + 1) : (length / 2);
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0x12);
-            protocalData.Add(0x31);
+            protocalData.Add(EPC_RW);
+            protocalData.Add(COMM_SET);
             protocalData.Add((byte)(3 + wordLen * 2));
             protocalData.Add(mem);
             protocalData.Add(state);
@@ -202,11 +202,11 @@ namespace SOLRINIX.RFID.P30
         public byte[] Identify6CMult(int address)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0x11);
-            protocalData.Add(0x32);
+            protocalData.Add(EPC_MULT);
+            protocalData.Add(COMM_GET);
             protocalData.Add(0x00);
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
             return protocalData.ToArray();
@@ -216,11 +216,11 @@ namespace SOLRINIX.RFID.P30
         {
             var wordLen = length % 2 > 0 ? (length / 2 + 1) : (length / 2);
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0x22);
-            protocalData.Add(0x32);
+            protocalData.Add(EPC_APPOINT);
+            protocalData.Add(COMM_GET);
             protocalData.Add((byte)(4 + appointLen));
             protocalData.Add(appointLen);
             byte appoint = 0;
@@ -246,11 +246,11 @@ namespace SOLRINIX.RFID.P30
             var appoint = (byte)0;
             var wordLen = length % 2 > 0 ? (length / 2 + 1) : (length / 2);
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
-            protocalData.Add(0x22);
-            protocalData.Add(0x31);
+            protocalData.Add(EPC_APPOINT);
+            protocalData.Add(COMM_SET);
             protocalData.Add((byte)(4 + wordLen * 2 + appointLen));
             protocalData.Add(appointLen);
             for (var i = 0; i < appointLen; i++)
@@ -280,12 +280,12 @@ namespace SOLRINIX.RFID.P30
         public byte[] Identify6B(int address)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
 
-            protocalData.Add(0x01);
-            protocalData.Add(0x32);
+            protocalData.Add(ISO6B_IDEN);
+            protocalData.Add(COMM_GET);
             protocalData.Add(0x00);
 
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
@@ -295,12 +295,12 @@ namespace SOLRINIX.RFID.P30
         public byte[] Read6B(int address, byte state, byte length)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
 
-            protocalData.Add(0x02);
-            protocalData.Add(0x32);
+            protocalData.Add(ISO6B_RW);
+            protocalData.Add(COMM_GET);
             protocalData.Add(0x02);
             protocalData.Add(state);
             protocalData.Add(length);
@@ -312,12 +312,12 @@ namespace SOLRINIX.RFID.P30
         public byte[] Write6B(int address, byte state, byte length, byte[] data)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
 
-            protocalData.Add(0x02);
-            protocalData.Add(0x31);
+            protocalData.Add(ISO6B_RW);
+            protocalData.Add(COMM_SET);
             protocalData.Add((byte)(2 + length));
             protocalData.Add(state);
             protocalData.Add(length);
@@ -333,12 +333,12 @@ namespace SOLRINIX.RFID.P30
         public byte[] SetSecret(int address)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
 
-            protocalData.Add(0x30);
-            protocalData.Add(0x31);
+            protocalData.Add(SECRET);
+            protocalData.Add(COMM_SET);
             protocalData.Add(0x00);
 
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
@@ -348,12 +348,12 @@ namespace SOLRINIX.RFID.P30
         public byte[] SetReset(int address)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
 
-            protocalData.Add(0x8F);
-            protocalData.Add(0x31);
+            protocalData.Add(SOFTRESET);
+            protocalData.Add(COMM_SET);
             protocalData.Add(0x00);
 
             protocalData.Add(ReturnCheckSum(protocalData, 0, protocalData.Count));
@@ -366,12 +366,12 @@ namespace SOLRINIX.RFID.P30
         public byte[] SetAddress(int address, int paraAddr)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
 
-            protocalData.Add(0x82);
-            protocalData.Add(0x31);
+            protocalData.Add(INFO);
+            protocalData.Add(COMM_SET);
             protocalData.Add(0x02);
             protocalData.Add((byte)(paraAddr % 256));
             protocalData.Add((byte)(paraAddr / 256));
@@ -383,12 +383,12 @@ namespace SOLRINIX.RFID.P30
         public byte[] SetRemote(int address, byte position, byte state)
         {
             List<byte> protocalData = new List<byte>();
-            protocalData.Add(0x7c);
+            protocalData.Add(SOI_SEND);
             protocalData.Add((byte)(address % 256));
             protocalData.Add((byte)(address / 256));
 
-            protocalData.Add(0xBB);
-            protocalData.Add(0x21);
+            protocalData.Add(REMOTE);
+            protocalData.Add(SENIOR_SET);
             protocalData.Add(0x02);
             protocalData.Add(position);
             protocalData.Add(state);
