@@ -118,7 +118,7 @@ namespace SOLRINIX.Base
 
         #endregion
 
-        #region --- OXIDCHAR --- 
+        #region --- OX10CHAR --- 
 
         /// <summary>
         /// 插入t适应ASII头安卓包

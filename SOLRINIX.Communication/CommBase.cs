@@ -97,7 +97,7 @@ namespace SOLRINIX.Communication
                         if (_commType == CommType.Net && _commMode == CommMode.Active && sk.Available > 0)
                         {
                             bRet = new byte[sk.Available];
-                            int LRet = sk.GetStream().Read(bRet, 0, bRet.Length);
+                            sk.GetStream().Read(bRet, 0, bRet.Length);
                             sender = sk;
                         }
                         else if (_commType == CommType.Serial && _commMode == CommMode.Active && sp.BytesToRead > 0)
@@ -285,7 +285,7 @@ namespace SOLRINIX.Communication
                         if (sp.BytesToRead > 0)//获得数据  
                         {
                             rcvData = new byte[sp.BytesToRead];
-                            int lRet = sp.Read(rcvData, 0, rcvData.Length);
+                            sp.Read(rcvData, 0, rcvData.Length);
                             ret = Quote.SUCCEED;
                         }
                         else
@@ -311,7 +311,7 @@ namespace SOLRINIX.Communication
                         if (sk.Available > 0)//获得数据  
                         {
                             rcvData = new byte[sk.Available];
-                            int lRet = sk.GetStream().Read(rcvData, 0, rcvData.Length);
+                            sk.GetStream().Read(rcvData, 0, rcvData.Length);
                             ret = Quote.SUCCEED;
                         }
                         else

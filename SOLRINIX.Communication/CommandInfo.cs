@@ -16,7 +16,7 @@ namespace SOLRINIX.Communication
         public int RTN { get; set; }            //返回码
         public int Count { get; set; }          //LEN中表示空格数
         public int Long { get; set; }           //LEN中表示区域长度
-        public int Length { get; set; }         //校验和
+        public int Length { get; set; }         //数据长度
         public byte[] DataBytes { get; set; }     //数据
 
         public string DataString
